@@ -89,7 +89,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
             {
               txtString = svPoint.CodeName.ToString();
             }
-            else if (dbl.LabelType == SectionViewLabelType.Elevation)
+            else if (dbl.LabelType == SectionViewLabelType.Design)
             {
               txtString = svPoint.Elevation.ToString("0.000");
             }

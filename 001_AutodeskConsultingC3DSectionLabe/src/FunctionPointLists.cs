@@ -132,7 +132,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
         if (s.SourceType == SectionSourceType.Corridor)
         {
           CorridorSection cs = s as CorridorSection;
-          Corridor m = cs.GetCorridor();
+          ObjectId m = cs.GetCorridor();
           string[] codes = cs.GetPointCodes();
           string csStyleName = cs.StyleName;
 

@@ -12,7 +12,6 @@ using Autodesk.AutoCAD.EditorInput;
 using System;
 using Autodesk.Civil.ApplicationServices;
 using System.Linq;
-using Autodesk.AutoCAD.BoundaryRepresentation;
 using Autodesk.AECC.Interop.UiLand;
 using Autodesk.AECC.Interop.Land;
 using Autodesk.Civil.DatabaseServices;
@@ -71,7 +70,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
         if (s.SourceType == SectionSourceType.Corridor)
         {
           CorridorSection cs = s as CorridorSection;
-          Corridor m = cs.GetCorridor();
+          ObjectId m = cs.GetCorridor();
           string[] codes = cs.GetPointCodes();
           string csStyleName = cs.StyleName;
           ObjectId csStyleID = cs.StyleId;

@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Colors;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 

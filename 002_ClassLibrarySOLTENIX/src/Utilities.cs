@@ -44,6 +44,26 @@ namespace ClassLibrarySOLTENIX
             createBand();
         }
 
+        public static void AddAlignmentStyle()
+        {
+            CivilDBDocumentManager civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+            Document doc = AcApp.DocumentManager.MdiActiveDocument;
+            Database civilDB = doc.Database;
+            Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
+            string alignmentStyleName = "Depth To Invert";
+
+            using (Transaction Tr = civilDB.TransactionManager.StartTransaction())
+            {
+                if (civDoc.Styles.AlignmentStyles.Contains(alignmentStyleName))
+                    return;
+
+                civDoc.Styles.AlignmentStyles.Add(alignmentStyleName);
+                Tr.Commit();
+
+                ed.WriteMessage("Created alignment style:'" + alignmentStyleName + "'");
+            }
+        }
+
 
         [CommandMethod("CreateBand")]
         public static void createBand()

@@ -21,7 +21,7 @@ namespace Autodesk.Consulting.Civil3D.ProfileViewDatum
       [CommandMethod("ProfileViewDatum")]
       public void CmdProfileViewDatum()
       {
-        General.Document doc = General.Application.DocumentManager.MdiActiveDocument;
+        Autodesk.AutoCAD.ApplicationServices.Document doc = General.Application.DocumentManager.MdiActiveDocument;
         ADB.Database db = doc.Database;
         Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
 
