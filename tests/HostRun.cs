@@ -22,18 +22,27 @@ namespace Tests
 
         public string Output;
         public JArray Drawing;
-        public string File;
 
-        // The drawing is the sample unless given; input is the typed lines.
-        public static HostRun Run(string input, JArray drawing = null, params string[] plugins)
+        // The drawing is the sample unless given; input is the typed lines; the arguments after the
+        // drawing are the plug-ins unless given.
+        public static HostRun Run(string input, JArray drawing = null, params string[] args)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             foreach (string sample in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "sample*.json"))
-                System.IO.File.Copy(sample, Path.Combine(dir, Path.GetFileName(sample)));
-            HostRun run = new HostRun { File = Path.Combine(dir, "sample.json") };
+                File.Copy(sample, Path.Combine(dir, Path.GetFileName(sample)));
+            string file = Path.Combine(dir, "sample.json");
             if (drawing != null)
-                System.IO.File.WriteAllText(run.File, drawing.ToString());
+                File.WriteAllText(file, drawing.ToString());
+            HostRun run = new HostRun();
+            run.Output = Capture(() => Host.Program.Run(new[] { file }.Concat(args.Length > 0 ? args : Plugins).ToArray()), input);
+            run.Drawing = JArray.Parse(File.ReadAllText(file));
+            return run;
+        }
+
+        // What the action prints, with standard input from the given text.
+        public static string Capture(Action action, string input = "")
+        {
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
             StringWriter output = new StringWriter();
@@ -41,19 +50,21 @@ namespace Tests
             {
                 Console.SetIn(new StringReader(input));
                 Console.SetOut(output);
-                Host.Program.Run(new[] { run.File }.Concat(plugins.Length > 0 ? plugins : Plugins).ToArray());
+                action();
             }
             finally
             {
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
             }
-            run.Output = output.ToString();
-            run.Drawing = JArray.Parse(System.IO.File.ReadAllText(run.File));
-            return run;
+            return output.ToString();
         }
 
-        public static JArray Sample() => JArray.Parse(System.IO.File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.json")));
+        public static JArray Sample() => JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.json")));
+
+        public static JObject Find(JArray drawing, string handle) => drawing.Cast<JObject>().Single(o => (string)o["Handle"] == handle);
+
+        public JObject Find(string handle) => Find(Drawing, handle);
 
         public JObject[] OfType(string typeName) => Drawing.Cast<JObject>().Where(o => ((string)o["$type"]).EndsWith("." + typeName)).ToArray();
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -25,6 +26,75 @@ namespace Autodesk.Consulting.C3D.SectionLabel
 
     public void Terminate()
     {
+    }
+
+    [CommandMethod("SectionLabel")]
+    public void SectionLabel()
+    {
+      Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+      Editor editor = acDoc.Editor;
+      Database db = acDoc.Database;
+      CivilDocument civilDoc = CivilApplication.ActiveDocument;
+
+      PromptEntityOptions peo = new PromptEntityOptions("\nSelect a section view: ");
+      peo.SetRejectMessage("\nNot a section view.");
+      peo.AddAllowedClass(typeof(SectionView), true);
+      PromptEntityResult per = editor.GetEntity(peo);
+      if (per.Status != PromptStatus.OK)
+        return;
+
+      baseObject = new C3DSectionViewBase(per.ObjectId, dwgUnitsScale);
+      using (Transaction trans = db.TransactionManager.StartTransaction())
+      {
+        // A second run replaces the labels of this alignment and group instead of doubling them.
+        XData.EraseObjectsWithXData(XData.appName, baseObject.AlignmentObject.Name + "|" + baseObject.SectionViewGroupObject.Name);
+        FunctionSectionViews.GetCodesFromCodeSetStyle(civilDoc, baseObject, trans, editor);
+        FunctionSectionViews.GetExistingSurface(civilDoc, baseObject, trans, editor);
+
+        List<C3DSectionView> sectViews = new List<C3DSectionView>();
+        foreach (ObjectId svId in baseObject.SectionViewGroupObject.GetSectionViewIds())
+        {
+          C3DSectionView sectView = new C3DSectionView();
+          sectView.SectionViewInstance = trans.GetObject(svId, OpenMode.ForRead) as SectionView;
+          sectView.AlignmentID = baseObject.AlignmentObject.ObjectId;
+          sectView.Alignment = baseObject.AlignmentObject;
+          sectView.Station = (trans.GetObject(sectView.SectionViewInstance.ParentEntityId, OpenMode.ForRead) as SampleLine).Station;
+          double easting = 0;
+          double northing = 0;
+          sectView.Alignment.PointLocation(sectView.Station, 0, ref easting, ref northing);
+          sectView.Easting = easting;
+          sectView.Northing = northing;
+          sectView.Elevation = sectView.SectionViewInstance.ElevationMin;
+          FunctionSectionViews.GetDataBandLabels(sectView.SectionViewInstance, baseObject, trans);
+          sectView.SectionViewDataBandLabels = FunctionSectionViews.dataBandLabels;
+
+          List<C3DSectionViewPoint> pts = new List<C3DSectionViewPoint>();
+          List<C3DSectionViewPoint> ptsSub = new List<C3DSectionViewPoint>();
+          FunctionPointLists.ExtractCorridorPointValues(ref pts, ref ptsSub, sectView, trans, true);
+          sectView.SectionViewPoints = StaggerSides(pts, out List<C3DSectionViewPoint> left, out List<C3DSectionViewPoint> right);
+          sectView.SectionViewPointsLeft = left;
+          sectView.SectionViewPointsRight = right;
+          sectView.SectionViewPointsSub = StaggerSides(ptsSub, out left, out right);
+          sectView.SectionViewPointsSubLeft = left;
+          sectView.SectionViewPointsSubRight = right;
+          sectViews.Add(sectView);
+        }
+
+        ProcessSectionViewLabels(trans, db, sectViews);
+        trans.Commit();
+      }
+    }
+
+    /// <summary>
+    /// Splits the points at offset 0, orders each side from the centre line outwards and staggers it.
+    /// </summary>
+    private List<C3DSectionViewPoint> StaggerSides(List<C3DSectionViewPoint> pts, out List<C3DSectionViewPoint> left, out List<C3DSectionViewPoint> right)
+    {
+      left = pts.Where(p => p.Offset < 0).OrderByDescending(p => p.Offset).ToList();
+      right = pts.Where(p => p.Offset >= 0).OrderBy(p => p.Offset).ToList();
+      FunctionPointLists.StaggerPoints(ref left, baseObject, true);
+      FunctionPointLists.StaggerPoints(ref right, baseObject, false);
+      return left.Concat(right).ToList();
     }
 
     private void ProcessSectionViewLabels(Transaction trans, Database db, List<C3DSectionView> sectViews)

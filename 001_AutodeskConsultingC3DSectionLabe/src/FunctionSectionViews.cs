@@ -149,6 +149,52 @@ namespace Autodesk.Consulting.C3D.SectionLabel
     }
 
     /// <summary>
+    /// This fills dataBandLabels from the section view's bands, bottom then top.
+    /// </summary>
+    /// <param name="sectionView"></param>
+    /// <param name="baseObject"></param>
+    /// <param name="trans"></param>
+    public static void GetDataBandLabels(SectionView sectionView, C3DSectionViewBase baseObject, Transaction trans)
+    {
+      dataBandLabels = new List<C3DSectionViewDataBandLabel>();
+      AddDataBandLabels(sectionView.Bands.GetBottomBandItems(), true, 0, baseObject, trans);
+
+      // A top band is measured from the datum across the view's own plotted height.
+      AddDataBandLabels(sectionView.Bands.GetTopBandItems(), false, (sectionView.ElevationMax - sectionView.ElevationMin) / baseObject.ScaleHor, baseObject, trans);
+    }
+
+    /// <summary>
+    /// Each band whose style description holds #CODENAME, #DESIGN, #EXISTING, #DIFFERENCE, #OFFSET or
+    /// #SUBGRADE gives one row, placed at the plotted distance from the datum to the band's top edge.
+    /// </summary>
+    private static void AddDataBandLabels(List<SectionViewBandItem> bands, bool isBottomBands, double yOffset, C3DSectionViewBase baseObject, Transaction trans)
+    {
+      foreach (SectionViewBandItem band in bands)
+      {
+        BandStyle bandStyle = trans.GetObject(band.BandStyleId, OpenMode.ForRead) as BandStyle;
+        double topEdge = yOffset + band.Gap + (isBottomBands ? 0 : bandStyle.BandHeight);
+        yOffset += band.Gap + bandStyle.BandHeight;
+
+        foreach (SectionViewLabelType labelType in Enum.GetValues(typeof(SectionViewLabelType)))
+        {
+          if (bandStyle.Description.ToUpper().Contains("#" + labelType.ToString().ToUpper()))
+          {
+            C3DSectionViewDataBandLabel dbl = new C3DSectionViewDataBandLabel();
+            dbl.Name = bandStyle.Name;
+            dbl.LabelType = labelType;
+            dbl.IsBottomBands = isBottomBands;
+            dbl.DrawTicks = DoDrawTicks(bandStyle);
+            dbl.TextStyle = bandStyle.TextStyle;
+            dbl.TextHeight = bandStyle.TextHeight * baseObject.ScaleHor;
+            dbl.YOffsetFromDatum = topEdge;
+            dataBandLabels.Add(dbl);
+            break;
+          }
+        }
+      }
+    }
+
+    /// <summary>
     /// This function gets the distance between 2 points.
     /// </summary>
     /// <param name="pt1"></param>

@@ -22,6 +22,47 @@ namespace Autodesk.Consulting.C3D.Genio2D
         }
 
         /*****
+         * Runs each row of the settings file on its layer
+         * *****/
+        [CommandMethod("Genio2D")]
+        public void Genio2D()
+        {
+            SettingsReader settingsReader = new SettingsReader();
+            if (settingsReader.OperationItems == null)
+            {
+                return;
+            }
+
+            Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                foreach (LayerOperationItem item in settingsReader.OperationItems)
+                {
+                    switch (item.OperationType)
+                    {
+                        case OperationTypeEnum.A:
+                            OperationA(item, trans);
+                            break;
+                        case OperationTypeEnum.B:
+                            OperationB(item, trans);
+                            break;
+                        case OperationTypeEnum.C:
+                            OperationC(item, trans);
+                            break;
+                        case OperationTypeEnum.D:
+                        case OperationTypeEnum.G:
+                            OperationDnG(item, trans);
+                            break;
+                        case OperationTypeEnum.E:
+                            OperationE(item, trans);
+                            break;
+                    }
+                }
+                trans.Commit();
+            }
+        }
+
+        /*****
          * Operation code A - Insert block in Cogo Point location
          * *****/
         public static void OperationA(LayerOperationItem item, Transaction trans)

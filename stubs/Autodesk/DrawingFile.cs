@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.Geometry;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
@@ -65,7 +66,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         static JsonSerializer Serializer(Database db) => JsonSerializer.Create(new JsonSerializerSettings
         {
             ContractResolver = contracts,
-            Converters = { new IdConverter(db), new NumbersConverter() },
+            Converters = { new IdConverter(db), new NumbersConverter(), new StringEnumConverter() },
             NullValueHandling = NullValueHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         });
@@ -86,15 +87,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal static void Write(Database db, string fileName)
         {
             JsonSerializer serializer = Serializer(db);
-            JArray items = new JArray();
+            List<string> items = new List<string>();
             foreach (DBObject obj in db.objects.Values.Where(o => !(o is SymbolTable)))
             {
                 JObject item = JObject.FromObject(obj, serializer);
                 item.AddFirst(new JProperty("Handle", obj.ObjectId.Handle.ToString()));
                 item.AddFirst(new JProperty("$type", obj.GetType().FullName));
-                items.Add(item);
+                items.Add("  " + item.ToString(Formatting.None));
             }
-            File.WriteAllText(fileName, items.ToString(Formatting.Indented));
+            File.WriteAllText(fileName, "[\n" + string.Join(",\n", items) + "\n]\n");
         }
     }
 }
