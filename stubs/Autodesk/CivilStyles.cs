@@ -166,7 +166,7 @@ namespace Autodesk.Civil.DatabaseServices.Styles
     }
 
     // The styles of one kind that the drawing holds; Add creates one in the drawing.
-    public class StyleCollection<T> : IEnumerable<ObjectId> where T : StyleBase, new()
+    public class StyleCollection<T> where T : StyleBase, new()
     {
         readonly Database db;
         internal StyleCollection(Database db) { this.db = db; }
@@ -183,9 +183,6 @@ namespace Autodesk.Civil.DatabaseServices.Styles
             style.AddParts();
             return style.ObjectId;
         }
-
-        public IEnumerator<ObjectId> GetEnumerator() => Styles.Select(s => s.ObjectId).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class BandStyleCollection : StyleCollection<ProfileDataBandStyle>

@@ -61,7 +61,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         readonly List<SelectedObject> items;
         internal SelectionSet(IEnumerable<ObjectId> ids) { items = ids.Select(id => new SelectedObject(id)).ToList(); }
-        public int Count => items.Count;
         public IEnumerator<SelectedObject> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
