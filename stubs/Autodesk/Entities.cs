@@ -103,7 +103,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth) => Vertices.Insert(index, pt);
         public Point3d GetPoint3dAt(int index) => Points[index];
         public LineSegment2d GetLineSegment2dAt(int index) => new LineSegment2d(Vertices[index], Vertices[index + 1]);
-        public Plane GetPlane() => new Plane(new Point3d(0, 0, Elevation), new Vector3d(0, 0, 1));
+        // A polyline lies in a plane parallel to the XY plane, at its elevation.
+        public Plane GetPlane() => new Plane();
     }
 
     public class Polyline3d : Curve

@@ -53,10 +53,7 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Plane
     {
-        public Plane() : this(new Point3d(0, 0, 0), new Vector3d(0, 0, 1)) { }
-        public Plane(Point3d origin, Vector3d normal) { Origin = origin; Normal = normal; }
-        public Point3d Origin { get; }
-        public Vector3d Normal { get; }
+        public Vector3d Normal { get; } = new Vector3d(0, 0, 1);
     }
 
     public class LineSegment2d
