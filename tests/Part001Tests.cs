@@ -23,11 +23,14 @@ namespace Tests
         [Fact]
         public void AttachedXDataIsShownAndAnEntityWithoutItSaysNone()
         {
-            HostRun run = HostRun.Run("AttachXDataToSelectionSetObjects\n30\nViewXData\n30 31\n");
+            HostRun run = HostRun.Run("AttachXDataToSelectionSetObjects\n30\nViewXData\n30 31\nAddXDataToObject\nEraseObjectsWithXData\n");
 
             Assert.Contains("ADSK_CONSULTING_SECTIONLABEL xdata on Autodesk.AutoCAD.DatabaseServices.Polyline:\n\n1001:ADSK_CONSULTING_SECTIONLABEL\n1000:This is some xdata", run.Output);
             Assert.Contains("ADSK_CONSULTING_SECTIONLABEL xdata on Autodesk.AutoCAD.DatabaseServices.Polyline3d:\nNONE", run.Output);
             Assert.Contains(run.OfType("RegAppTableRecord"), r => (string)r["Name"] == "ADSK_CONSULTING_SECTIONLABEL");
+            // The two helpers take arguments, so they are no commands.
+            Assert.Contains("Unknown command \"AddXDataToObject\".", run.Output);
+            Assert.Contains("Unknown command \"EraseObjectsWithXData\".", run.Output);
         }
 
         [Fact]
@@ -46,11 +49,13 @@ namespace Tests
         [Fact]
         public void TestIntersection01RejectsOtherObjectsAndPrintsTheCrossingsUnderEachPlane()
         {
-            HostRun run = HostRun.Run("TestIntersection01\n10\n30\n31\nTestIntersection01\n31\n30\n");
+            HostRun run = HostRun.Run("TestIntersection01\n10\n30\n31\nTestIntersection01\n31\n30\nTestIntersection01\n30\n7A\n");
 
             Assert.Contains("\nSelected object is not a polyline.", run.Output);
             Assert.Contains("\nUsing new Plane()\n(5,5,0)\n(15,5,0)\nUsing thisEntity.GetPlane())\n(5,5,0)\n(15,5,0)\nCommand:", run.Output);
             Assert.Contains("\nUsing new Plane()\n(5,5,1.5)\n(15,5,2.5)\nUsing otherEntity.GetPlane()\n(5,5,1.5)\n(15,5,2.5)\nCommand:", run.Output);
+            // Polylines that do not cross print no point and split nothing.
+            Assert.EndsWith("\nUsing new Plane()\nUsing thisEntity.GetPlane())\nUsing otherEntity.GetPlane()\nCommand: \n", run.Output);
         }
 
         [Fact]
@@ -66,6 +71,11 @@ namespace Tests
             Assert.False(XrefCorridor.IsCorridorInXref(db, Get<Section>(db, 0x18)));
             Assert.True(XrefCorridor.IsCorridorInXrefOLD(db, Get<Section>(db, 0x17)));
             Assert.False(XrefCorridor.IsCorridorInXrefOLD(db, Get<Section>(db, 0x18)));
+
+            // An xref whose drawing is missing is passed over.
+            drawing.Add(JObject.Parse("{'$type': 'Autodesk.AutoCAD.DatabaseServices.BlockTableRecord', 'Handle': '2F', 'Name': 'Gone', 'IsFromExternalReference': true, 'PathName': 'missing.json'}"));
+            db = Open(drawing);
+            Assert.True(XrefCorridor.IsCorridorInXref(db, Get<Section>(db, 0x17)));
         }
 
         [Fact]

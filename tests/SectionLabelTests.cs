@@ -41,6 +41,8 @@ namespace Tests
             Assert.Equal(new[] { "ETW", "EOS", "CL", "ETW", "EOS" }, Row(run, Codes).Where(t => t != "").ToArray());
             Assert.Equal(new[] { "0.530", "0.500", "0.600", "0.530", "0.500" }, Row(run, Difference).Where(t => t != "").ToArray());
             Assert.Equal(new[] { "X1020\\PY500\\PZ98", "X1060\\PY500\\PZ99" }, run.OfType("MText").Select(m => (string)m["Contents"]));
+            // The left axis title's 2.5 mm at 1:100.
+            Assert.All(run.OfType("MText"), m => Assert.Equal(0.25, (double)m["TextHeight"], 9));
 
             HostRun again = HostRun.Run("SectionLabel\n22\n", run.Drawing);
             Assert.Equal(Labels(run).Length, Labels(again).Length);
@@ -70,6 +72,17 @@ namespace Tests
             Assert.Equal(new[] { "ETW", "xyz", "sg" }, Row(run, Codes).Where(t => t != "").ToArray());
             Assert.Equal(new[] { "100.500" }, Row(run, Subgrade).Where(t => t != "").ToArray());
             Assert.Equal(new[] { "1.000", "2.000", "3.000" }, Row(run, Offsets).Where(t => t != "").ToArray());
+        }
+
+        [Fact]
+        public void ADrawingWithoutAGroundSurfaceGetsNoGroundElevations()
+        {
+            HostRun.Run("SectionLabel\n21\n");
+            JArray drawing = HostRun.Sample();
+            HostRun.Find(drawing, "22")["SectionViewGroupId"] = null;
+            HostRun.Find(drawing, "11")["Name"] = "DESIGN";
+
+            Assert.Equal(Enumerable.Repeat("-999.000", 5), Row(HostRun.Run("SectionLabel\n21\n", drawing), Existing).Where(t => t != ""));
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
         if (baseObject.isDatumXYZ)
         {
           Point3d datumPoint = new Point3d(sectview.SectionViewInstance.Location.X + sectview.SectionViewInstance.OffsetLeft + baseObject.LeftAxisText.OffsetX / baseObject.Scale, sectview.SectionViewInstance.Location.Y + baseObject.LeftAxisText.OffsetY * 2 / baseObject.Scale, 0);
-          MText txt = Functions.AddMText("X" + sectview.Easting.ToString("#.###") + "\\PY" + sectview.Northing.ToString("#.###") + "\\PZ" + sectview.Elevation.ToString("#.###"), baseObject.LeftAxisText.TextStyle, datumPoint, baseObject.LeftAxisText.TextHeight, baseObject.LeftAxisText.Rotation, AttachmentPoint.BottomCenter, baseObject.LeftAxisText.TextPoint, baseObject);
+          MText txt = Functions.AddMText("X" + sectview.Easting.ToString("#.###") + "\\PY" + sectview.Northing.ToString("#.###") + "\\PZ" + sectview.Elevation.ToString("#.###"), baseObject.LeftAxisText.TextStyle, datumPoint, baseObject.LeftAxisText.TextHeight / baseObject.Scale, baseObject.LeftAxisText.Rotation, AttachmentPoint.BottomCenter, baseObject.LeftAxisText.TextPoint, baseObject);
           acBlkTblRec.AppendEntity(txt);
           trans.AddNewlyCreatedDBObject(txt, true);
           XData.AddXDataToObject(txt, XData.appName, baseObject.AlignmentObject.Name + "|" + baseObject.SectionViewGroupObject.Name);

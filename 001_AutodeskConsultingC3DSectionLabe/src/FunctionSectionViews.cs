@@ -25,7 +25,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
   {
     public static List<C3DSectionViewDataBandLabel> dataBandLabels = new List<C3DSectionViewDataBandLabel>();
     /// <summary>
-    /// Null until GetExistingSurface finds a matching TIN surface; while it is null,
+    /// The TIN surface that GetExistingSurface found on this run, or null; while it is null,
     /// GetSurfaceElevation stores -999 for every point.
     /// </summary>
     public static TinSurface surf = null;
@@ -129,6 +129,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
     {
       // Takes the first surface, in the order the document lists them, whose upper-cased name
       // contains any of these fragments; for example, a name like EXISTING matches through EX.
+      surf = null;
       foreach (ObjectId o in civDoc.GetSurfaceIds())
       {
         Surface s1 = trans.GetObject(o, OpenMode.ForRead) as Surface;

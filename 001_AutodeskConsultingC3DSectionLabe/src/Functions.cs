@@ -89,10 +89,9 @@ namespace Autodesk.Consulting.C3D.SectionLabel
         t.Contents = text;
         t.Location = position;
         t.TextStyleId = tst[style];
-        // Unlike AddText, a zero height argument is not replaced here. The fallback 1.8 /
-        // baseObject.Scale applies only when the new MText's Height reads zero; otherwise height
-        // is used as given.
-        if (t.Height == 0)
+        // A zero height argument is replaced by 1.8 / baseObject.Scale; otherwise height is used
+        // as given.
+        if (height == 0)
         {
           t.TextHeight = 1.8 / baseObject.Scale;
         }

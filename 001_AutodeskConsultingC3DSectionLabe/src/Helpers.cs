@@ -49,10 +49,11 @@ namespace Autodesk.Consulting.C3D.SectionLabel
       // The document lock is taken because assigning SummaryInfo writes to the database.
       using (doc.LockDocument())
       {
-        // The custom properties are replaced as a whole. A new builder gets the new pair first,
-        // then every existing custom property except one with the same name, so that name ends up
-        // once, holding the new value.
-        DatabaseSummaryInfoBuilder dbSummInfoBuilder = new DatabaseSummaryInfoBuilder();
+        // The builder keeps the drawing's summary fields; its custom properties are replaced as a
+        // whole: the new pair first, then every existing custom property except one with the same
+        // name, so that name ends up once, holding the new value.
+        DatabaseSummaryInfoBuilder dbSummInfoBuilder = new DatabaseSummaryInfoBuilder(db.SummaryInfo);
+        dbSummInfoBuilder.CustomPropertyTable.Clear();
         dbSummInfoBuilder.CustomPropertyTable.Add(name, value);
         IDictionaryEnumerator customEnumerator = db.SummaryInfo.CustomProperties;
         while (customEnumerator.MoveNext())

@@ -90,8 +90,6 @@ namespace Autodesk.Consulting.C3D.SectionLabel
             }
         }
 
-        [CommandMethod("AddXDataToObject")]
-
         public static void AddXDataToObject(Entity ent, string appName, string xDataValue)
         {
             Database db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
@@ -124,7 +122,6 @@ namespace Autodesk.Consulting.C3D.SectionLabel
             }
         }
 
-        [CommandMethod("EraseObjectsWithXData")]
         public static void EraseObjectsWithXData(string appName, string xDataValue)
         {
             Database db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;

@@ -37,7 +37,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
                     if (blkTableRec.IsFromExternalReference)
                     {
                         // Try resolving the xref for the block reference.
-                        Database blkRefXrefDb = new Database(false, true);
+                        using Database blkRefXrefDb = new Database(false, true);
                         string refPath = blkTableRec.PathName;
                         // See if the relative path given contains .\ indicating that its in dwg directory
                         if (refPath.Contains(@".\"))
@@ -83,6 +83,10 @@ namespace Autodesk.Consulting.C3D.SectionLabel
                 {
                     // Obtain the xref database for the current xref
                     Database xrfDb = xg.GetXrefNode(i).Database;
+                    if (xrfDb == null)
+                    {
+                        continue;
+                    }
                     //loop through model space of xref database
                     using (BlockTable bt = (BlockTable)tr.GetObject(xrfDb.BlockTableId, OpenMode.ForRead, false))
                     {
@@ -151,7 +155,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
                     if (blkTableRec.IsFromExternalReference)
                     {
                         // Try resolving the xref for the block reference.
-                        Database blkRefXrefDb = new Database(false, true);
+                        using Database blkRefXrefDb = new Database(false, true);
                         string refPath = blkTableRec.PathName;
                         // See if the relative path given contains .\ indicating that its in dwg directory
                         if (refPath.Contains(@".\"))

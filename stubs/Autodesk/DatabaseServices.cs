@@ -181,6 +181,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DatabaseSummaryInfoBuilder
     {
+        public DatabaseSummaryInfoBuilder(DatabaseSummaryInfo info)
+        {
+            IDictionaryEnumerator properties = info.CustomProperties;
+            while (properties.MoveNext())
+                CustomPropertyTable.Add(properties.Key, properties.Value);
+        }
+
         public IDictionary CustomPropertyTable { get; } = new OrderedDictionary();
         public DatabaseSummaryInfo ToDatabaseSummaryInfo() => new DatabaseSummaryInfo((OrderedDictionary)CustomPropertyTable);
     }
@@ -202,7 +209,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static ObjectId GetBlockModelSpaceId(Database db) => ((BlockTable)db.BlockTableId.GetObject(OpenMode.ForRead))[BlockTableRecord.ModelSpace];
     }
 
-    public class Database
+    public class Database : IDisposable
     {
         internal readonly SortedDictionary<long, DBObject> objects = new SortedDictionary<long, DBObject>();
         long nextHandle = 1;
@@ -252,6 +259,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal void SaveAs(string fileName) => DrawingFile.Write(this, fileName);
 
+        public void Dispose() { }
+
         void AddDefaults()
         {
             BlockTableId = Add(new BlockTable());
@@ -271,14 +280,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 table.Add(record);
         }
 
-        // The xref drawings that model space block references point to.
+        // The xref drawings that model space block references point to; an xref whose file is
+        // missing is a node without a database.
         public XrefGraph GetHostDwgXrefGraph(bool includeGhosts)
         {
             XrefGraph graph = new XrefGraph();
             foreach (BlockTableRecord btr in ObjectsOf<BlockTableRecord>().Where(b => b.IsFromExternalReference))
             {
-                Database xref = new Database(false, true);
-                xref.ReadDwgFile(Path.Combine(Path.GetDirectoryName(Filename), btr.PathName), FileShare.Read, false, "");
+                string file = Path.Combine(Path.GetDirectoryName(Filename), btr.PathName);
+                Database xref = File.Exists(file) ? new Database(false, true) : null;
+                xref?.ReadDwgFile(file, FileShare.Read, false, "");
                 graph.nodes.Add(new XrefGraphNode { Database = xref });
             }
             return graph;

@@ -67,9 +67,13 @@ namespace Autodesk.Consulting.Civil3D.SectionLabel
         }
 
         Double[] doubs = GetSplitParameters((Curve)otherEntity, points, plane);
-        Curve otherEntityCurve = (Curve)otherEntity;
-        otherEntityCurve.GetSplitCurves(new DoubleCollection(doubs));
-        otherEntityCurve.GetPointAtParameter(doubs[0]);
+        if (doubs.Length > 0)
+        {
+          Curve otherEntityCurve = (Curve)otherEntity;
+          foreach (DBObject splitCurve in otherEntityCurve.GetSplitCurves(new DoubleCollection(doubs)))
+            splitCurve.Dispose();
+          otherEntityCurve.GetPointAtParameter(doubs[0]);
+        }
 
         trans.Commit();
       }
