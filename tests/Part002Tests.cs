@@ -80,6 +80,28 @@ namespace Tests
         }
 
         [Fact]
+        public void InsertDepthToInvertBandTakesPipesThatShareAStation()
+        {
+            JArray drawing = HostRun.Sample();
+            HostRun.Find(drawing, "5C")["StartPoint"] = new JArray(1050, 500, 98.4);
+            HostRun.Find(drawing, "42")["StartPoint"] = new JArray(40, 100, 96.4);
+            HostRun run = HostRun.Run("InsertDepthToInvertBand\n59\n56\nInsertDepthToInvertBand\n5A\n57\n", drawing);
+
+            Assert.Equal(new[] { new[] { 10, 98.9 }, new[] { 50, 98.3 }, new[] { 90, 97.9 } }, Pvis(Invert(run, "10")));
+            Assert.Equal(new[] { new[] { 10, 96.85 }, new[] { 40, 96.25 }, new[] { 80, 95.85 } }, Pvis(Invert(run, "50")));
+        }
+
+        [Fact]
+        public void InsertDepthToInvertBandBindsTheBandToTheGravityInvertProfileItFinds()
+        {
+            JArray drawing = HostRun.Sample();
+            drawing.Add(JObject.Parse("{'$type': 'Autodesk.Civil.DatabaseServices.Profile', 'Handle': '5FF', 'Name': 'Invert Level Profile', 'AlignmentId': '50', 'PVIs': [{'Station': 10, 'Elevation': 96}, {'Station': 80, 'Elevation': 95}]}"));
+            HostRun run = HostRun.Run("InsertDepthToInvertBand\n5A\n57\n", drawing);
+
+            Assert.Equal("5FF", (string)run.Find("5A")["Bands"]["Bottom"].Single()["Profile2Id"]);
+        }
+
+        [Fact]
         public void InsertDepthToInvertBandReusesTheInvertProfileAndACancelChangesNothing()
         {
             HostRun run = HostRun.Run("InsertDepthToInvertBand\n59\n56\nInsertDepthToInvertBand\n59\n56\n");
@@ -95,21 +117,22 @@ namespace Tests
         {
             HostRun run = HostRun.Run("InsertDepthToInvertBand\n59\n56\n");
             run.Find("5B")["StartPoint"] = new JArray(1010, 500, 99.5);
+            run.Find("5C")["StartPoint"] = new JArray(1060, 500, 98.4);
 
-            Assert.Equal(new[] { 10, 99.4 }, Pvis(Invert(HostRun.Run("UpdateProfile\n59\n", run.Drawing), "10"))[0]);
+            Assert.Equal(new[] { new[] { 10, 99.4 }, new[] { 50, 98.4 }, new[] { 60, 98.3 }, new[] { 90, 97.9 } }, Pvis(Invert(HostRun.Run("UpdateProfile\n59\n", run.Drawing), "10")));
         }
 
         [Fact]
         public void UpdateProfileFollowsGravityPipesAndNotAViewWithoutPipes()
         {
             HostRun run = HostRun.Run("InsertDepthToInvertBand\n5A\n57\n");
-            run.Find("41")["StartPoint"] = new JArray(10, 100, 97.5);
+            run.Find("41")["StartPoint"] = new JArray(15, 100, 97.5);
             JObject bare = (JObject)run.Find("5A").DeepClone();
             bare["Handle"] = "5FF";
             run.Drawing.Add(bare);
 
             Assert.Equal(new[] { 10, 96.85 }, Pvis(Invert(HostRun.Run("UpdateProfile\n5FF\n", run.Drawing), "50"))[0]);
-            Assert.Equal(new[] { 10, 97.35 }, Pvis(Invert(HostRun.Run("UpdateProfile\n5A\n", run.Drawing), "50"))[0]);
+            Assert.Equal(new[] { 15, 97.35 }, Pvis(Invert(HostRun.Run("UpdateProfile\n5A\n", run.Drawing), "50"))[0]);
         }
     }
 }

@@ -40,8 +40,11 @@ namespace ClassLibrarySOLTENIX
         }
         void DocumentManager_DocumentCreated(object sender, Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
         {
-            AddAlignmentStyle();
-            createBand();
+            using (e.Document.LockDocument())
+            {
+                AddAlignmentStyle();
+                createBand();
+            }
         }
 
         public static void AddAlignmentStyle()
@@ -137,7 +140,7 @@ namespace ClassLibrarySOLTENIX
                     //To change Style of Major Increase
                     try
                     {
-                        eleLS = b.MajorIncrementLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                        eleLS = b.MajorIncrementLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     }
                     catch (CivilException ex)
                     {
@@ -146,22 +149,22 @@ namespace ClassLibrarySOLTENIX
                     changeLabel(civDoc, eleLS);
 
                     //To change Style of Minor Increase
-                    eleLS = b.MinorIncrementLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                    eleLS = b.MinorIncrementLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     changeLabel(civDoc, eleLS);
 
                     //To delete component of station equation value
-                    eleLS = b.StationEquationLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                    eleLS = b.StationEquationLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     deleteLabel(civDoc, eleLS);
 
                     //To delete component of incremental distance
-                    eleLS = b.IncrementalDistanceLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                    eleLS = b.IncrementalDistanceLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     deleteLabel(civDoc, eleLS);
 
-                    eleLS = b.HGPLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                    eleLS = b.HGPLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     changeLabel(civDoc, eleLS);
 
                     //To delete component of VGP
-                    eleLS = b.VGPLabelStyleId.GetObject(OpenMode.ForRead) as LabelStyle;
+                    eleLS = b.VGPLabelStyleId.GetObject(OpenMode.ForWrite) as LabelStyle;
                     deleteLabel(civDoc, eleLS);
 
                     Tr.Commit();
@@ -324,8 +327,8 @@ namespace ClassLibrarySOLTENIX
 
                                     try
                                     {
-                                        plDictionary.Add(pPipe.StartStation, pPipe.StartElevation-(pPipe.InnerDiameter/2));
-                                        plDictionary.Add(pPipe.EndStation, pPipe.EndElevation - (pPipe.InnerDiameter / 2));
+                                        plDictionary[pPipe.StartStation] = pPipe.StartElevation-(pPipe.InnerDiameter/2);
+                                        plDictionary[pPipe.EndStation] = pPipe.EndElevation - (pPipe.InnerDiameter / 2);
                                     }
                                     catch (CivilException ex)
                                     {
@@ -472,8 +475,8 @@ namespace ClassLibrarySOLTENIX
                                       try
                                         {
                                             EnableProfile = true;
-                                            plDictionary.Add(p.StartStation, p.StartPoint.Z-(p.InnerDiameterOrWidth/2));
-                                            plDictionary.Add(p.EndStation, p.EndPoint.Z - (p.InnerDiameterOrWidth / 2));
+                                            plDictionary[p.StartStation] = p.StartPoint.Z-(p.InnerDiameterOrWidth/2);
+                                            plDictionary[p.EndStation] = p.EndPoint.Z - (p.InnerDiameterOrWidth / 2);
                                         }
                                         catch (CivilException ex)
                                         {
@@ -572,6 +575,7 @@ namespace ClassLibrarySOLTENIX
                             try
                             {
                                 prof = trs.GetObject(profileId, OpenMode.ForWrite) as Profile;
+                                newProf = prof;
                             }
                             catch (CivilException ex)
                             {
@@ -759,8 +763,8 @@ namespace ClassLibrarySOLTENIX
                                             {
                                                 try
                                                 {
-                                                    plDictionary.Add(Pipe.StartStation, Pipe.StartElevation - (Pipe.InnerDiameter / 2));
-                                                    plDictionary.Add(Pipe.EndStation, Pipe.EndElevation - (Pipe.InnerDiameter / 2));
+                                                    plDictionary[Pipe.StartStation] = Pipe.StartElevation - (Pipe.InnerDiameter / 2);
+                                                    plDictionary[Pipe.EndStation] = Pipe.EndElevation - (Pipe.InnerDiameter / 2);
                                                 }
                                                 catch (CivilException ex)
                                                 {
@@ -864,6 +868,7 @@ namespace ClassLibrarySOLTENIX
 
                                             while (indvalue >= 0)
                                             {
+                                                prl.Station = sortedPlDictionary.ElementAt(indvalue).Key;
                                                 prl.Elevation = sortedPlDictionary.ElementAt(indvalue).Value;
 
                                                 break;
@@ -920,8 +925,8 @@ namespace ClassLibrarySOLTENIX
                                                 {
                                                     try
                                                     {
-                                                        plDictionary.Add(p.StartStation, p.StartPoint.Z - (p.InnerDiameterOrWidth / 2));
-                                                        plDictionary.Add(p.EndStation, p.EndPoint.Z - (p.InnerDiameterOrWidth / 2));
+                                                        plDictionary[p.StartStation] = p.StartPoint.Z - (p.InnerDiameterOrWidth / 2);
+                                                        plDictionary[p.EndStation] = p.EndPoint.Z - (p.InnerDiameterOrWidth / 2);
                                                     }
                                                     catch (CivilException ex)
                                                     {
@@ -1033,6 +1038,7 @@ namespace ClassLibrarySOLTENIX
                                             while (indvalue >= 0)
                                             {
                                                 double station = sortedPlDictionary.ElementAt(indvalue).Key;
+                                                prl.Station = station;
 
                                                 prl.Elevation = sortedPlDictionary.ElementAt(indvalue).Value;
 
