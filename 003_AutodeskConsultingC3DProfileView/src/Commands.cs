@@ -29,12 +29,14 @@ public class Commands : IExtensionApplication
             return;
         }
         ProfileView srcProfileView;
+        ProfileViewBandItemCollection selectedSourceBottomBandItems;
+        ProfileViewBandItemCollection selectedSourceTopBandItems;
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             srcProfileView = res.ObjectId.GetObject(OpenMode.ForRead) as ProfileView;
+            selectedSourceBottomBandItems = srcProfileView.Bands.GetBottomBandItems();
+            selectedSourceTopBandItems = srcProfileView.Bands.GetTopBandItems();
         }
-        ProfileViewBandItemCollection selectedSourceBottomBandItems = srcProfileView.Bands.GetBottomBandItems();
-        ProfileViewBandItemCollection selectedSourceTopBandItems = srcProfileView.Bands.GetTopBandItems();
         TypedValue[] filterlist = new TypedValue[1] { new TypedValue((int)DxfCode.Start, "AECC_PROFILE_VIEW")};
         SelectionFilter filter = new SelectionFilter(filterlist);
         PromptSelectionResult psr = editor.GetSelection(filter);
