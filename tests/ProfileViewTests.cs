@@ -53,6 +53,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ProfileViewDatumLeavesTheViewsOnACancelAndAViewWithoutAProfile()
+        {
+            JArray drawing = HostRun.Sample();
+            HostRun.Find(drawing, "57")["AlignmentId"] = "10";
+            HostRun cancelled = HostRun.Run("ProfileViewDatum\n59 5A\n");
+            HostRun run = HostRun.Run("ProfileViewDatum\n5A\n10\n", drawing);
+
+            Assert.Equal(HostRun.Run("").Drawing.ToString(), cancelled.Drawing.ToString());
+            Assert.Equal(HostRun.Run("", drawing).Find("5A").ToString(), run.Find("5A").ToString());
+        }
+
+        [Fact]
         public void ProfileViewDatumRefusesZeroAndNegativeGapsAndSamplesOnlyInsideTheView()
         {
             JArray drawing = HostRun.Sample();

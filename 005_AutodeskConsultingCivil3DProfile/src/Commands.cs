@@ -39,6 +39,10 @@ namespace Autodesk.Consulting.Civil3D.ProfileViewDatum
             DefaultValue = 10
           };
           Autodesk.AutoCAD.EditorInput.PromptDoubleResult dblResult = ed.GetDistance(pDistOpts);
+          if (dblResult.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
+          {
+            return;
+          }
           double viewGap = dblResult.Value;
           double topGap = 2;
 
@@ -54,8 +58,8 @@ namespace Autodesk.Consulting.Civil3D.ProfileViewDatum
               double ve = pvs.GraphStyle.VerticalExaggeration;
               double vsStart = view.StationStart;
               double vsEnd = view.StationEnd;
-              double vDwnMin = 10000.0;
-              double vUpMax = -10000.0;
+              double vDwnMin = double.MaxValue;
+              double vUpMax = double.MinValue;
 
               foreach (Autodesk.Civil.DatabaseServices.ProfileOverride po in view.GraphOverrides)
               {
@@ -112,7 +116,7 @@ namespace Autodesk.Consulting.Civil3D.ProfileViewDatum
                           vUpMax = elev;
                         }
 
-                        station = station + pInterval;
+                        station = station < calcEnd && station + pInterval > calcEnd ? calcEnd : station + pInterval;
                       }
                       break;
                     default:
@@ -123,6 +127,11 @@ namespace Autodesk.Consulting.Civil3D.ProfileViewDatum
                 {
                   //Ignore overrides that cannot be read
                 }
+              }
+              //A view without a sampled profile keeps its range
+              if (vUpMax < vDwnMin)
+              {
+                continue;
               }
               view.UpgradeOpen();
               view.ElevationRangeMode = Autodesk.Civil.DatabaseServices.ElevationRangeType.UserSpecified;
