@@ -48,6 +48,18 @@ namespace Tests
         }
 
         [Fact]
+        public void Genio2DPassesOverArcSegments()
+        {
+            JArray drawing = HostRun.Sample();
+            HostRun.Find(drawing, "78")["Bulges"] = new JArray(0, 0, 0.5);
+            HostRun run = null;
+            WithRows("S2\tGENIO_B\t\tMARK\tB\t\t\n", () => run = HostRun.Run("Genio2D\n", drawing));
+
+            Assert.Equal(new[] { 10.0 }, run.OfType("BlockReference").Where(b => (string)b["Layer"] == "GENIO_B").Select(b => (double)b["ScaleFactors"][0]));
+            Assert.DoesNotContain(run.OfType("Polyline"), p => (string)p["Layer"] == "GENIO_B");
+        }
+
+        [Fact]
         public void Genio2DPutsTheAngleSettingsBack()
         {
             HostRun.Run("");

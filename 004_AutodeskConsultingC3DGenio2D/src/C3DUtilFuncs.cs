@@ -103,9 +103,9 @@ namespace Autodesk.Consulting.C3D.Genio2D
 
                         Alert("New text style [" + styleName + "] created successfully!");
                         ed.Regen();
-                        trans.Commit();
                     }
                     styleId = modelTextTable[styleName];
+                    trans.Commit();
                 }
             }
 

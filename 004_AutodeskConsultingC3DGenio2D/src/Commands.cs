@@ -115,28 +115,33 @@ namespace Autodesk.Consulting.C3D.Genio2D
                 Application.SetSystemVariable("ANGDIR", 0);
                 Application.SetSystemVariable("ANGBASE", 0.0);
 
-                foreach (ObjectId polyId in polyLineIds)
+                try
                 {
-                    Polyline poly = trans.GetObject(polyId, OpenMode.ForWrite) as Polyline;
-                    int nSegs = poly.NumberOfVertices - 1;
-                    ObjectId blockId = C3DUtilFuncs.GetBlockId(item.BlockName);
-                    for (int i = 0; i < nSegs; i++)
+                    foreach (ObjectId polyId in polyLineIds)
                     {
-                        DwgLineSegInfo dli = new DwgLineSegInfo(poly, i);
-                        if (dli.Applicable)
+                        Polyline poly = trans.GetObject(polyId, OpenMode.ForWrite) as Polyline;
+                        int nSegs = poly.Closed ? poly.NumberOfVertices : poly.NumberOfVertices - 1;
+                        ObjectId blockId = C3DUtilFuncs.GetBlockId(item.BlockName);
+                        for (int i = 0; i < nSegs; i++)
                         {
-                            Point3d insPt = new Point3d(dli.StartPt.X, dli.StartPt.Y, 0);
-                            Scale3d sc = new Scale3d(dli.Distance, 1, 1);
+                            DwgLineSegInfo dli = new DwgLineSegInfo(poly, i);
+                            if (dli.Applicable)
+                            {
+                                Point3d insPt = new Point3d(dli.StartPt.X, dli.StartPt.Y, 0);
+                                Scale3d sc = new Scale3d(dli.Distance, 1, 1);
 
-                            C3DUtilFuncs.DrawBlockReference(blockId, item.LayerName, insPt, sc, dli.Angle);
+                                C3DUtilFuncs.DrawBlockReference(blockId, item.LayerName, insPt, sc, dli.Angle);
+                            }
                         }
+
+                        poly.Erase();
                     }
-
-                    poly.Erase();
                 }
-
-                Application.SetSystemVariable("ANGDIR", userAngDir);
-                Application.SetSystemVariable("ANGBASE", userAngBase);
+                finally
+                {
+                    Application.SetSystemVariable("ANGDIR", userAngDir);
+                    Application.SetSystemVariable("ANGBASE", userAngBase);
+                }
             }
         }
 
@@ -218,38 +223,43 @@ namespace Autodesk.Consulting.C3D.Genio2D
                 Application.SetSystemVariable("ANGDIR", 0);
                 Application.SetSystemVariable("ANGBASE", 0.0);
 
-                foreach (ObjectId polyId in polyLineIds)
+                try
                 {
-                    Polyline poly = trans.GetObject(polyId, OpenMode.ForWrite) as Polyline;
-                    int nSegs = poly.NumberOfVertices - 1;
-                    for (int i = 0; i < nSegs; i++)
+                    foreach (ObjectId polyId in polyLineIds)
                     {
-                        DwgLineSegInfo dli = new DwgLineSegInfo(poly ,i);
-                        if (dli.Applicable)
+                        Polyline poly = trans.GetObject(polyId, OpenMode.ForWrite) as Polyline;
+                        int nSegs = poly.Closed ? poly.NumberOfVertices : poly.NumberOfVertices - 1;
+                        for (int i = 0; i < nSegs; i++)
                         {
-                            MText t = new MText();
-                            ObjectId styleId = C3DUtilFuncs.CreateTextStyle("Arial_Narrow", "Arial Narrow");
-                            if (styleId != ObjectId.Null)
+                            DwgLineSegInfo dli = new DwgLineSegInfo(poly ,i);
+                            if (dli.Applicable)
                             {
-                                t.TextStyleId = styleId;
-                                t.Width = 0;
-                                t.Height = double.Parse(item.OperationValue);
-                                t.Attachment = AttachmentPoint.MiddleLeft;
-                                t.Contents = item.TextString;
-                                t.Layer = item.LayerName;
-                                t.Rotation = dli.Angle;
-                                t.Location = new Point3d(dli.MidPoint.X, dli.MidPoint.Y, 0);
+                                MText t = new MText();
+                                ObjectId styleId = C3DUtilFuncs.CreateTextStyle("Arial_Narrow", "Arial Narrow");
+                                if (styleId != ObjectId.Null)
+                                {
+                                    t.TextStyleId = styleId;
+                                    t.Width = 0;
+                                    t.Height = double.Parse(item.OperationValue);
+                                    t.Attachment = AttachmentPoint.MiddleLeft;
+                                    t.Contents = item.TextString;
+                                    t.Layer = item.LayerName;
+                                    t.Rotation = dli.Angle;
+                                    t.Location = new Point3d(dli.MidPoint.X, dli.MidPoint.Y, 0);
 
-                                C3DUtilFuncs.DrawEntityInModelSpace(t);
+                                    C3DUtilFuncs.DrawEntityInModelSpace(t);
+                                }
                             }
                         }
+
+                        poly.Erase();
                     }
-
-                    poly.Erase();
                 }
-
-                Application.SetSystemVariable("ANGDIR", userAngDir);
-                Application.SetSystemVariable("ANGBASE", userAngBase);
+                finally
+                {
+                    Application.SetSystemVariable("ANGDIR", userAngDir);
+                    Application.SetSystemVariable("ANGBASE", userAngBase);
+                }
             }
         }
     }

@@ -17,6 +17,11 @@ namespace Autodesk.Consulting.C3D.Genio2D
         public DwgLineSegInfo(Polyline poly, int lineSegIdx)
         {
             Applicable = true;
+            if (poly.GetSegmentType(lineSegIdx) == SegmentType.Arc)
+            {
+                this.Applicable = false;
+                return;
+            }
             LineSegment2d lineSeg = poly.GetLineSegment2dAt(lineSegIdx);
             this.StartPt = lineSeg.StartPoint;
             this.EndPt = lineSeg.EndPoint;

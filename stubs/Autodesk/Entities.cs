@@ -11,6 +11,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum AttachmentPoint { TopLeft = 1, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight }
 
+    public enum SegmentType { Line, Arc }
+
     public abstract class Curve : Entity
     {
         internal abstract List<Point3d> Points { get; }
@@ -93,7 +95,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Polyline : Curve
     {
         public List<Point2d> Vertices { get; set; } = new List<Point2d>();
+        // A vertex's bulge makes the segment from it an arc; vertices past the list have none.
+        public List<double> Bulges { get; set; } = new List<double>();
         public double Elevation { get; set; }
+        public bool Closed { get; set; }
         public int NumberOfVertices => Vertices.Count;
 
         internal override List<Point3d> Points => Vertices.Select(v => new Point3d(v.X, v.Y, Elevation)).ToList();
@@ -102,7 +107,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth) => Vertices.Insert(index, pt);
         public Point3d GetPoint3dAt(int index) => Points[index];
-        public LineSegment2d GetLineSegment2dAt(int index) => new LineSegment2d(Vertices[index], Vertices[index + 1]);
+        public SegmentType GetSegmentType(int index) => index < Bulges.Count && Bulges[index] != 0 ? SegmentType.Arc : SegmentType.Line;
+        // The segment from a vertex to the next, or from the last to the first where closed.
+        public LineSegment2d GetLineSegment2dAt(int index) => GetSegmentType(index) == SegmentType.Arc
+            ? throw new Runtime.Exception("eNotApplicable: segment " + index + " is an arc")
+            : new LineSegment2d(Vertices[index], Vertices[(index + 1) % Vertices.Count]);
         // A polyline lies in a plane parallel to the XY plane, at its elevation.
         public Plane GetPlane() => new Plane();
     }
