@@ -111,7 +111,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         // The segment from a vertex to the next, or from the last to the first where closed.
         public LineSegment2d GetLineSegment2dAt(int index) => GetSegmentType(index) == SegmentType.Arc
             ? throw new Runtime.Exception("eNotApplicable: segment " + index + " is an arc")
-            : new LineSegment2d(Vertices[index], Vertices[(index + 1) % Vertices.Count]);
+            : new LineSegment2d(Vertices[index], Vertices[Closed ? (index + 1) % Vertices.Count : index + 1]);
         // A polyline lies in a plane parallel to the XY plane, at its elevation.
         public Plane GetPlane() => new Plane();
     }
