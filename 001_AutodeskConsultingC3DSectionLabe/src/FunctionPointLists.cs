@@ -67,8 +67,6 @@ namespace Autodesk.Consulting.C3D.SectionLabel
           {
             offset2 = tableStagger;
           }
-
-          double offset3 = ptList[i + 1].Offset;
         }
         else //This is the last value of the list.
         {
@@ -118,8 +116,8 @@ namespace Autodesk.Consulting.C3D.SectionLabel
       Editor ed = doc.Editor;
       // The section view's parent entity is cast to a SampleLine, and its section IDs cover every
       // section sampled along that line, not only corridor ones.
-      ObjectId corrID = sectionView.SectionViewInstance.ParentEntityId;
-      ObjectIdCollection sectionIDs = ((SampleLine)corrID.GetObject
+      ObjectId sampleLineId = sectionView.SectionViewInstance.ParentEntityId;
+      ObjectIdCollection sectionIDs = ((SampleLine)sampleLineId.GetObject
                                        (OpenMode.ForRead)).GetSectionIds();
 
       foreach (ObjectId o in sectionIDs)
@@ -164,8 +162,7 @@ namespace Autodesk.Consulting.C3D.SectionLabel
                 {
                   DBObjectCollection coll2 = new DBObjectCollection();
                   br.Explode(coll2);
-                  IEnumerable<MText> collMText = coll2.OfType<MText>().Select
-                                                (s => { return s; });
+                  IEnumerable<MText> collMText = coll2.OfType<MText>();
 
                   if (collMText != null)
                   {

@@ -8,7 +8,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Consulting.C3D.SectionLabel;
 using System;
 using Autodesk.AutoCAD.Runtime;
-using AgOpenG = Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.Consulting.C3D.SectionLabel
 {
