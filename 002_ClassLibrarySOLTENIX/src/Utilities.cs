@@ -7,7 +7,6 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
-using CivilDBDocumentManager = Autodesk.Civil.ApplicationServices.CivilDocument;
 using System.Linq;
 using Autodesk.Civil.DatabaseServices.Styles;
 using System.Collections.Generic;
@@ -26,7 +25,7 @@ namespace ClassLibrarySOLTENIX
 
             AcApp.DocumentManager.DocumentCreated += new Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventHandler(DocumentManager_DocumentCreated);
 
-            CivilDBDocumentManager civilDoc;
+            CivilDocument civilDoc;
             civilDoc = CivilApplication.ActiveDocument;
             Document doc = AcApp.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
@@ -49,7 +48,7 @@ namespace ClassLibrarySOLTENIX
 
         public static void AddAlignmentStyle()
         {
-            CivilDBDocumentManager civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+            CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
             Document doc = AcApp.DocumentManager.MdiActiveDocument;
             Database civilDB = doc.Database;
             Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
@@ -71,7 +70,7 @@ namespace ClassLibrarySOLTENIX
         [CommandMethod("CreateBand")]
         public static void createBand()
         {
-            CivilDBDocumentManager civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+            CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
             Document doc = AcApp.DocumentManager.MdiActiveDocument;
             Database civilDB = doc.Database;
             Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
@@ -176,7 +175,7 @@ namespace ClassLibrarySOLTENIX
             }
         }
 
-        public static void changeLabel(CivilDBDocumentManager civDoc, LabelStyle labelStyleband)
+        public static void changeLabel(CivilDocument civDoc, LabelStyle labelStyleband)
         {
            
             ObjectIdCollection eleLScolOID = labelStyleband.GetComponents(LabelStyleComponentType.Text);
@@ -220,12 +219,12 @@ namespace ClassLibrarySOLTENIX
             comp2.General.AnchorLocation.Value = AnchorPointType.TopCenter;
             comp2.Text.Contents.Value = "<[Profile1 Elevation Minus Profile2 Elevation(Um|P2|RN|AP|GC|UN|Sn|OF)]>";
             comp2.Text.Height.Value = 0.0035;
-            comp2.Text.Angle.Value = 1.5707963267948966;
+            comp2.Text.Angle.Value = Math.PI / 2;
             comp2.Text.Attachment.Value = LabelTextAttachmentType.BottomCenter;
 
         }
 
-        public static void deleteLabel(CivilDBDocumentManager civDoc, LabelStyle labelStyleband) 
+        public static void deleteLabel(CivilDocument civDoc, LabelStyle labelStyleband) 
         {
             
              ObjectIdCollection eleLScolOID = labelStyleband.GetComponents(LabelStyleComponentType.Text);
@@ -265,7 +264,7 @@ namespace ClassLibrarySOLTENIX
 
             try
             {
-                CivilDBDocumentManager civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+                CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
                 Document doc = AcApp.DocumentManager.MdiActiveDocument;
                 Database civilDB = doc.Database;
                 Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
@@ -601,25 +600,25 @@ namespace ClassLibrarySOLTENIX
                         trs.Commit();
                     }
 
-                    ObjectId bandViewId = ObjectId.Null;
+                    ObjectId bandStyleId = ObjectId.Null;
                     if (EnableProfile)
                     {
                         using (Transaction Tr2 = civilDB.TransactionManager.StartTransaction())
                         {
                             try
                             {
-                                ProfileViewBandItemCollection clbottomBandItem9 = profileView.Bands.GetBottomBandItems();
+                                ProfileViewBandItemCollection bottomBandItems = profileView.Bands.GetBottomBandItems();
 
                                 BandStyleCollection profileViewBandStyles = civDoc.Styles.BandStyles.ProfileViewProfileDataBandStyles;
-                                ObjectId settingsBandStyles=ObjectId.Null;
+                                ObjectId eachBandStyleId=ObjectId.Null;
 
                                 for (int k = 0; k < profileViewBandStyles.Count; k++)
                                 {
                                     BandStyle eachBandStyle = null;
                                     try
                                     {
-                                        settingsBandStyles = profileViewBandStyles[k];
-                                        eachBandStyle = settingsBandStyles.GetObject(OpenMode.ForRead) as BandStyle;
+                                        eachBandStyleId = profileViewBandStyles[k];
+                                        eachBandStyle = eachBandStyleId.GetObject(OpenMode.ForRead) as BandStyle;
                                     }
                                     catch (CivilException ex)
                                     {
@@ -636,7 +635,7 @@ namespace ClassLibrarySOLTENIX
                                             if (entPrompt1.Status != PromptStatus.OK) { return; }
 
                                             profileViewId = entPrompt1.ObjectId;
-                                            bandViewId = eachBandStyle.ObjectId;
+                                            bandStyleId = eachBandStyle.ObjectId;
                                             Profile prof = null;
                                             try
                                             {
@@ -649,15 +648,15 @@ namespace ClassLibrarySOLTENIX
                                             double startingStation = prof.StartingStation;
                                             double endingStation = prof.EndingStation;
 
-                                            clbottomBandItem9.Add(bandViewId);
-                                            clbottomBandItem9.Last().Gap = 0;
-                                            clbottomBandItem9.Last().ShowLabels = true;
-                                            clbottomBandItem9.Last().MajorInterval = 100;
-                                            clbottomBandItem9.Last().MinorInterval = 10;
-                                            clbottomBandItem9.Last().Profile1Id = prof.ObjectId;
-                                            clbottomBandItem9.Last().Profile2Id = newProf.ObjectId;
+                                            bottomBandItems.Add(bandStyleId);
+                                            bottomBandItems.Last().Gap = 0;
+                                            bottomBandItems.Last().ShowLabels = true;
+                                            bottomBandItems.Last().MajorInterval = 100;
+                                            bottomBandItems.Last().MinorInterval = 10;
+                                            bottomBandItems.Last().Profile1Id = prof.ObjectId;
+                                            bottomBandItems.Last().Profile2Id = newProf.ObjectId;
 
-                                            profileView.Bands.SetBottomBandItems(clbottomBandItem9);
+                                            profileView.Bands.SetBottomBandItems(bottomBandItems);
                                             break;
                                         }
                                     }
@@ -689,7 +688,7 @@ namespace ClassLibrarySOLTENIX
         {
             try
             {
-                CivilDBDocumentManager civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+                CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
                 Document doc = AcApp.DocumentManager.MdiActiveDocument;
                 Database civilDB = doc.Database;
                 Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
@@ -749,22 +748,22 @@ namespace ClassLibrarySOLTENIX
                                             {
                                                 System.Windows.Forms.MessageBox.Show(ex.Message);
                                             }
-                                            PressurePipe Pipe = null;
+                                            PressurePipe pPipe = null;
                                             try
                                             {
-                                                Pipe = Tr1.GetObject(profileViewPart.ModelPartId, OpenMode.ForRead) as PressurePipe;
+                                                pPipe = Tr1.GetObject(profileViewPart.ModelPartId, OpenMode.ForRead) as PressurePipe;
                                             }
                                             catch (CivilException ex)
                                             {
                                                 System.Windows.Forms.MessageBox.Show(ex.Message);
                                             }
 
-                                            if (Pipe != null)
+                                            if (pPipe != null)
                                             {
                                                 try
                                                 {
-                                                    plDictionary[Pipe.StartStation] = Pipe.StartElevation - (Pipe.InnerDiameter / 2);
-                                                    plDictionary[Pipe.EndStation] = Pipe.EndElevation - (Pipe.InnerDiameter / 2);
+                                                    plDictionary[pPipe.StartStation] = pPipe.StartElevation - (pPipe.InnerDiameter / 2);
+                                                    plDictionary[pPipe.EndStation] = pPipe.EndElevation - (pPipe.InnerDiameter / 2);
                                                 }
                                                 catch (CivilException ex)
                                                 {
@@ -1030,16 +1029,11 @@ namespace ClassLibrarySOLTENIX
 
                                         foreach (ProfilePVI prl in pvic)
                                         {
-                                            double st = prl.Station;
-                                            double elev = prl.Elevation;
-
                                             indvalue--;
 
                                             while (indvalue >= 0)
                                             {
-                                                double station = sortedPlDictionary.ElementAt(indvalue).Key;
-                                                prl.Station = station;
-
+                                                prl.Station = sortedPlDictionary.ElementAt(indvalue).Key;
                                                 prl.Elevation = sortedPlDictionary.ElementAt(indvalue).Value;
 
                                                 break;
