@@ -31,7 +31,7 @@ namespace Autodesk.Consulting.C3D.Genio2D
         private void Read()
         {
             using System.IO.StreamReader file = System.IO.File.OpenText(SettingAbsPath);
-            string templine = file.ReadLine(); //To skip the first line, which contains headers only.
+            file.ReadLine(); //To skip the first line, which contains headers only.
             string lineRead = file.ReadLine();
             while (lineRead != null && lineRead.Trim() != "")
             {
